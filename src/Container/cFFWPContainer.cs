@@ -73,18 +73,22 @@ namespace libFFWP.Container
         }
 
         /// <summary>
-        /// Opens with FileMode.Open and default sharing. If parsing throws, the Close below is
-        /// skipped and the stream stays open.
+        /// Opens for reading; the stream is closed even if parsing throws.
         /// </summary>
         public void ParseFFWPFromFile (string strFileName)
         {
             if (File.Exists(strFileName))
             {
-                Stream pStream = File.Open(strFileName, FileMode.Open);
+                Stream pStream = File.OpenRead(strFileName);
 
-                this.ParseFFWPFromStream(pStream);
-
-                pStream.Close();
+                try
+                {
+                    this.ParseFFWPFromStream(pStream);
+                }
+                finally
+                {
+                    pStream.Close();
+                }
 
                 return;
             }
@@ -148,9 +152,8 @@ namespace libFFWP.Container
             Console.WriteLine(" Hash        : {0}", this.pContainerMeta.strMD5);
             Console.WriteLine(" Signature   : {0}", this.pContainerMeta.pSignature);
             Console.WriteLine(" ContainerVersion       : {0}", this.pContainerMeta.strFFWPVersion);
-            Console.WriteLine(" TotalLengthMetaField   : {0}", this.pContainerMeta.iContainerLength);
-            // The label does not match the field: this prints the header length, not a count.
-            Console.WriteLine(" TotalImageCount        : {0}", this.pContainerMeta.iTotalLengthContainerMeta);
+            Console.WriteLine(" TotalLengthMetaField   : {0}", this.pContainerMeta.iTotalLengthContainerMeta);
+            Console.WriteLine(" ContainerLength        : {0}", this.pContainerMeta.iContainerLength);
 
             DateTime dtdate = new DateTime(1970, 01, 01, 0, 0, 0, 0, DateTimeKind.Utc);
             // The timestamp is in seconds since the Unix epoch; a very large value makes

@@ -64,15 +64,14 @@ namespace libFFWP.Container
 
             pRes.iCRC32 = cLibFFWP_GlobalFunc.Read32BitUnsigned(pStream);
 
-            // The hash block is consumed only to advance the stream; strMD5 is never set.
-            cFFWPHash.ExtractHashFromStream(pStream);
+            pRes.strMD5 = cFFWPHash.ExtractHashFromStream(pStream).strKey;
 
             pRes.pSignature = cFFWPSignature.ExtractSignatureFromStream(pStream, 1);
 
             pStream.Read(uaBuffer, 0, 4);
     
-            // Only byte 1 of the 4 version bytes is used, and it is shown three times.
-            pRes.strFFWPVersion = $"v{uaBuffer[1]}.{uaBuffer[1]}.{uaBuffer[1]}";
+            // Byte 0 of the 4 version bytes is not shown.
+            pRes.strFFWPVersion = $"v{uaBuffer[1]}.{uaBuffer[2]}.{uaBuffer[3]}";
 
             pRes.iTotalLengthContainerMeta = cLibFFWP_GlobalFunc.Read32BitUnsigned(pStream);
             pRes.iContainerLength = cLibFFWP_GlobalFunc.Read32BitUnsigned(pStream);

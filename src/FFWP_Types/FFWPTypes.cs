@@ -6,7 +6,7 @@ using System.Text;
 namespace libFFWP.FFWP_Types
 {
     /// <summary>
-    /// The hash bytes are skipped: they are read but not stored, so strKey stays null.
+    /// Length-prefixed hash block; the payload is stored as ASCII text, like the signature's.
     /// </summary>
     public class cFFWPHash
     {
@@ -34,6 +34,7 @@ namespace libFFWP.FFWP_Types
             pRes.eiAlgorithm = (eAlgorithm)iAlgorithm;
 
             byte[] bBuffer = cLibFFWP_GlobalFunc.ReadNBytes(pData, (iDataLen - 4));
+            pRes.strKey = Encoding.ASCII.GetString(bBuffer);
 
             return pRes;
         }

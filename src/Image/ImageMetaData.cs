@@ -103,7 +103,7 @@ namespace libFFWP.Image
             }
             else
             {
-                Console.WriteLine(" Mo Data Blobs found in Image ");
+                Console.WriteLine(" No Data Blobs found in Image ");
             }
         }
         /// <summary>
@@ -204,9 +204,8 @@ namespace libFFWP.Image
 
             pRes.pCompatibilityList.pCompatibilityList = pNewCompatibilityList;
 
-            // Adds the remainder instead of padding up to the next multiple of 4: position 13
-            // moves to 14, not 16. Position 14 moves to 16.
-            pStream.Seek(pStream.Position + (pStream.Position % 4), SeekOrigin.Begin);
+            // Pads up to the next multiple of 4: position 13 moves to 16, position 16 stays.
+            pStream.Seek((pStream.Position + 3) / 4 * 4, SeekOrigin.Begin);
 
             // The update procedure is kept as an opaque length-prefixed byte block, whatever
             // iUpdateProcedure says.
