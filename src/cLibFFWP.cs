@@ -8,21 +8,31 @@ namespace libFFWP
     {
 		private cFFWPContainerMeta _pContainerMeta;
 		public cFFWPContainerMeta pContainerMeta { get { return _pContainerMeta; } }
+		private cFFWPContainer _pContainer;
+
+		public cLibFFWP(string strFileName)
+		{
+			_pContainer = cFFWPContainer.GenerateFFWPFromFile(strFileName);
+			_pContainerMeta = _pContainer.pContainerMeta;
+		}
 
 		public void SaveFFWP(string strFileName)
 		{
-			System.IO.Stream pStream = new System.IO.MemoryStream(1);
+			System.IO.Stream pStream = System.IO.File.Create(strFileName);
 
-			byte[] b = new byte[2] { 0x12, 0x22 };
+			byte[] b = this.pContainerMeta.GenerateHeaderByteArray();
 
-			// Write two bytes, then seek past the end; the next write extends the stream, so the
-			// gap reads back as zeros and the length printed is 102.
-			pStream.Write(b, 0, 2);
-			pStream.Seek(100, System.IO.SeekOrigin.Begin);
+			// Write the header, then seek to the first image; the next write extends the stream,
+			// so the gap reads back as zeros. The images follow one after the other.
+			pStream.Write(b, 0, b.Length);
+			pStream.Seek(this.pContainerMeta.GetFirstImageOffset(), System.IO.SeekOrigin.Begin);
 
-			pStream.Write(b, 0, 2);
+			foreach (cFFWPImage pImage in _pContainer.pImages)
+				pStream.Write(pImage.bRawData, 0, pImage.bRawData.Length);
 			
 			Console.WriteLine("len of " + pStream.Length);
+
+			pStream.Close();
 		}
 		private string hex()
 		{

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
+using System.Text;
 
 namespace libFFWP.Container
 {
@@ -49,9 +50,52 @@ namespace libFFWP.Container
             return iTotalLengthContainerMeta;
         }
 
-        public void GenerateHeaderByteArray()
+        /// <summary>
+        /// Writes the header fields in the order and sizes that ParseContainerMeta reads them,
+        /// without padding and without recomputing any field.
+        /// </summary>
+        public byte[] GenerateHeaderByteArray()
         {
+            MemoryStream pStream = new MemoryStream();
+            BinaryWriter pWriter = new BinaryWriter(pStream);
+            byte[] bMD5 = Encoding.ASCII.GetBytes(strMD5);
+            string[] strVersion = strFFWPVersion.TrimStart('v').Split('.');
 
+            pWriter.Write(Encoding.UTF8.GetBytes(strPreamble));
+            pWriter.Write(iCRC32);
+
+            pWriter.Write((ushort)(bMD5.Length + 4));
+            pWriter.Write((ushort)cFFWPHash.eAlgorithm.SA_ECC);
+            pWriter.Write(bMD5);
+
+            pWriter.Write((ushort)pSignature.iLength);
+            pWriter.Write((ushort)pSignature.eiAlgorithm);
+            pWriter.Write(Encoding.ASCII.GetBytes(pSignature.strKey));
+
+            pWriter.Write(new byte[] { 0, byte.Parse(strVersion[0]), byte.Parse(strVersion[1]), byte.Parse(strVersion[2]) });
+
+            pWriter.Write(iTotalLengthContainerMeta);
+            pWriter.Write(iContainerLength);
+            pWriter.Write(iImagesCount);
+            pWriter.Write(iReleaseTimestamp);
+
+            foreach (string strField in new string[] { strDescription, strHistory, strPublisher })
+            {
+                byte[] bField = Encoding.UTF8.GetBytes(strField);
+                pWriter.Write(bField.Length);
+                pWriter.Write(bField);
+            }
+
+            foreach (var pValue in pTLV_Values)
+            {
+                pWriter.Write(Encoding.UTF8.GetBytes(pValue.strType));
+                pWriter.Write(pValue.iLen);
+                pWriter.Write(pValue.pData);
+            }
+
+            pWriter.Close();
+
+            return pStream.ToArray();
         }
 
         /* Parse the first sector of the file (Container Meta Data) into a new instance*/
