@@ -84,14 +84,10 @@ namespace libFFWP.Image
             }
 
             Console.WriteLine(" ");
+            Console.WriteLine("  Compatibility List len : {0}", this.pCompatibilityList.iLengthOfCompatibilityList);
+            foreach (var pEntry in this.pCompatibilityList.pCompatibilityList)
             {
-                cFFWPImageCompatibilityList pData = (this.pCompatibilityList);
-
-                Console.WriteLine("  Compatibility List len : {0}", pData.iLengthOfCompatibilityList);
-                foreach (var pEntry in pData.pCompatibilityList)
-                {
-                    (pEntry).ConsolePrint();
-                }
+                pEntry.ConsolePrint();
             }
                 Console.WriteLine(" ");
             if (this.pDataBlobs != null)

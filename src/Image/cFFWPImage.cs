@@ -33,7 +33,7 @@ namespace libFFWP.Image
 
             // Stops 8 bytes short of the image end, so a tail shorter than 8 bytes is not parsed
             // as a blob.
-            while (iNextDataBlobOffset < (pImageMeta.iImageOffset + pImageMeta.iImageTotalLength) - (7+1))
+            while (iNextDataBlobOffset < (pImageMeta.iImageOffset + pImageMeta.iImageTotalLength) - 8)
             {
                 cFFWPImageDataBlob pDataBlob = new cFFWPImageDataBlob();
                 pDataBlob.ExtractImageBlob(pStream, (int)iNextDataBlobOffset);
