@@ -27,13 +27,10 @@ namespace libFFWP.FFWP_Types
             // iLength - 4 bytes; a length below 4 makes CheckLength throw.
             pRes.iLength = cLibFFWP_GlobalFunc.Read16BitUnsigned(pData);
 
-            int iDataLen = pRes.iLength;
-
-            UInt16 iAlgorithm = cLibFFWP_GlobalFunc.Read16BitUnsigned(pData);
             // The cast accepts any number, including values not defined in the enum.
-            pRes.eiAlgorithm = (eAlgorithm)iAlgorithm;
+            pRes.eiAlgorithm = (eAlgorithm)cLibFFWP_GlobalFunc.Read16BitUnsigned(pData);
 
-            byte[] bBuffer = cLibFFWP_GlobalFunc.ReadNBytes(pData, (iDataLen - 4));
+            byte[] bBuffer = cLibFFWP_GlobalFunc.ReadNBytes(pData, pRes.iLength - 4);
             pRes.strKey = Encoding.ASCII.GetString(bBuffer);
 
             return pRes;
@@ -61,12 +58,9 @@ namespace libFFWP.FFWP_Types
 
             pRes.iLength = cLibFFWP_GlobalFunc.Read16BitUnsigned(pData);
 
-            int iDataLen = pRes.iLength;
+            pRes.eiAlgorithm = (eAlgorithm)cLibFFWP_GlobalFunc.Read16BitUnsigned(pData);
 
-            UInt16 iAlgorithm = cLibFFWP_GlobalFunc.Read16BitUnsigned(pData);
-            pRes.eiAlgorithm = (eAlgorithm)iAlgorithm;
-
-            byte[] bBuffer = cLibFFWP_GlobalFunc.ReadNBytes(pData, (iDataLen - 4));
+            byte[] bBuffer = cLibFFWP_GlobalFunc.ReadNBytes(pData, pRes.iLength - 4);
             pRes.strKey = Encoding.ASCII.GetString(bBuffer);
 
             return pRes;
