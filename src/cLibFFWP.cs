@@ -20,11 +20,11 @@ namespace libFFWP
 		{
 			System.IO.Stream pStream = System.IO.File.Create(strFileName);
 
-			byte[] b = this.pContainerMeta.GenerateHeaderByteArray();
+			byte[] bHeader = this.pContainerMeta.GenerateHeaderByteArray();
 
 			// Write the header, then seek to the first image; the next write extends the stream,
 			// so the gap reads back as zeros. The images follow one after the other.
-			pStream.Write(b, 0, b.Length);
+			pStream.Write(bHeader, 0, bHeader.Length);
 			pStream.Seek(this.pContainerMeta.GetFirstImageOffset(), System.IO.SeekOrigin.Begin);
 
 			foreach (cFFWPImage pImage in _pContainer.pImages)

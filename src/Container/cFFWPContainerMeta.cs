@@ -130,12 +130,12 @@ namespace libFFWP.Container
             pRes.strHistory = cLibFFWP_GlobalFunc.ReadLengthStringField(pStream);
             pRes.strPublisher = cLibFFWP_GlobalFunc.ReadLengthStringField(pStream);
 
-            ulong StartPositionCommonHeader = pRes.iTotalLengthContainerMeta;
+            ulong EndPositionContainerMeta = pRes.iTotalLengthContainerMeta;
 
             // Same tag loop as in the image header: each tag has a 4-byte type and a 4-byte
             // length, and the loop runs until the end of the header. The stream is not
             // repositioned afterwards.
-            while (pStream.Position + 4 < (long)StartPositionCommonHeader)
+            while (pStream.Position + 4 < (long)EndPositionContainerMeta)
             {
                 cTLV_Value pTLV_Value = new cTLV_Value();
 
